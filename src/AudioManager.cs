@@ -170,9 +170,7 @@ public class AudioManager : MonoBehaviour
 
             subClips[i] = AudioClip.Create(i.ToString(), subClipSize, originalAudioClip.channels, originalAudioClip.frequency, false);
 
-            // The buffer holds subClipSize floats, so with more than one channel only part of each
-            // piece's frames are read and written.
-            float[] data = new float[subClipSize];
+            float[] data = new float[subClipSize * originalAudioClip.channels];
             originalAudioClip.GetData(data, curPos);
             subClips[i].SetData(data, 0);
 
@@ -281,15 +279,14 @@ public class AudioManager : MonoBehaviour
 
     float getXPos(int index)
     {
-        // Centres the row on the panel; with 5 blocks and width 110 the origin is -110 * 2 = -220,
-        // so blocks sit at -220, -110, 0, 110, 220. Integer division means an even count is
-        // shifted half a block right.
-        return (-subClipWidth * (numberOfClips/2) + subClipWidth * index);
+        // Centres the row on the panel; with 5 blocks and width 110 the origin is -110 * 4 / 2 = -220,
+        // so blocks sit at -220, -110, 0, 110, 220, and 4 blocks at -165, -55, 55, 165.
+        return (-subClipWidth * (numberOfClips - 1) / 2f + subClipWidth * index);
     }
 
     void placeBlocks()
     { 
-        float blockXOrigin = -subClipWidth * (numberOfClips/2);
+        float blockXOrigin = -subClipWidth * (numberOfClips - 1) / 2f;
 
         for (int i = 0; i < numberOfClips; i++)
         {

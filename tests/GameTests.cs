@@ -43,9 +43,9 @@ public class GameTests
     [Fact]
     public void ALevelPlaysItsClipThenSplitsItIntoOneBlockAPiece()
     {
-        int frames = 300, channels = 1;
+        int frames = 400, channels = 2;
         AudioClip laugh = makeClip("laugh", frames, channels);
-        AudioManager manager = Program.BuildScene(new[] { 3 }, new[] { laugh });
+        AudioManager manager = Program.BuildScene(new[] { 4 }, new[] { laugh });
 
         PlayerLoop.Step(0.02f);
         Assert.Equal("LISTEN CLOSE", manager.label.text);
@@ -60,13 +60,13 @@ public class GameTests
             {
                 pieces[manager.clipAudioSource.clip.name] = manager.clipAudioSource.clip;
             }
-            return pieces.Count == 3;
+            return pieces.Count == 4;
         });
-        Assert.Equal(3, blocks(manager).Count);
+        Assert.Equal(new[] { -165f, -55f, 55f, 165f }, blocks(manager).Select(b => b.anchoredPosition.x));
 
-        int pieceSize = frames / 3 * channels;
+        int pieceSize = frames / 4 * channels;
         float[] whole = samplesOf(frames * channels);
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < 4; i++)
         {
             float[] piece = new float[pieceSize];
             pieces[i.ToString()].GetData(piece, 0);
