@@ -215,9 +215,20 @@ public class Coroutine
 
     internal bool ready => routine.Current is Coroutine other ? other.done : PlayerLoop.time >= resumeAt;
 
+    /// <summary>
+    /// As in the engine, an exception is logged and ends this routine alone.
+    /// </summary>
     internal void Resume()
     {
-        done = !routine.MoveNext();
+        try
+        {
+            done = !routine.MoveNext();
+        }
+        catch (Exception exception)
+        {
+            Debug.Log(exception);
+            done = true;
+        }
         resumeAt = PlayerLoop.time + (routine.Current is WaitForSeconds wait ? wait.seconds : 0f);
     }
 }
