@@ -127,7 +127,11 @@ public class AudioManager : MonoBehaviour
         yield return new WaitForSeconds(1);
         Debug.Log("Rearranged clip played");
 
-        
+        // A level won during that first pass has already started the next one.
+        if (clipID != curLevel)
+        {
+            yield break;
+        }
         levelActive = true;
         StartCoroutine(autoPlay());
 
@@ -142,7 +146,10 @@ public class AudioManager : MonoBehaviour
         {
             yield return StartCoroutine(PlayAudioClipsCoroutine(subClipSlots));
             yield return new WaitForSeconds(1);
-            clipAudioSource.pitch += curClipModifier;
+            if (levelActive)
+            {
+                clipAudioSource.pitch += curClipModifier;
+            }
         }
 
         yield return null;
@@ -354,10 +361,11 @@ public class AudioManager : MonoBehaviour
 
         // Check if the dragged rectangle is overlapping with any instantiation spaces
         int targetIndex = FindTargetSlot(slotIndex);
-        if (targetIndex != -1)
+        if (targetIndex != -1 && (targetIndex - slotIndex) * eventData.delta.x > 0)
         {
-            // The swap happens as soon as the blocks overlap, so a block passes through neighbours
-            // one slot at a time while dragging.
+            // The swap happens as soon as the block overlaps the neighbour it moves towards, so a
+            // block passes through neighbours one slot at a time while dragging; the neighbour just
+            // traded still overlaps it from behind.
             MoveSubClip(slotIndex, targetIndex);
         }
     }

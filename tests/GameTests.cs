@@ -154,6 +154,11 @@ public class GameTests
         Assert.Equal(order, pieceOrder(manager));
         Assert.Equal(slots, blocks(manager).Select(b => b.anchoredPosition.x));
 
+        // Half the way back trades them back; the neighbour passed stays passed.
+        Program.Drag(manager.panel, slots[to], (slots[from] - slots[to]) / 2f);
+        (order[from], order[to]) = (order[to], order[from]);
+        Assert.Equal(order, pieceOrder(manager));
+
         // Two pieces of the current pass remain, then the next pass.
         Assert.Equal(order, plays(manager, 5).Skip(2).Select(play => play.piece));
     }
@@ -163,8 +168,7 @@ public class GameTests
     {
         AudioManager manager = placedBlocks(2, levels: 2);
 
-        // Two blocks always start swapped; they are put in order once the loop has begun.
-        plays(manager, 2);
+        // Two blocks always start swapped; the first level is solved in its first pass.
         Program.Drag(manager.panel, -55f, 110f);
         stepUntil(() => manager.label.text == "LAUGH CONSTRUCTED");
         Assert.True(manager.sfxAudioSource.isPlaying);
@@ -172,8 +176,9 @@ public class GameTests
         Assert.Same(manager.initialClips[1], manager.clipAudioSource.clip);
         Assert.Empty(blocks(manager));
 
+        // The second once its loop has begun, which no pass of the first level joins.
         stepUntil(() => blocks(manager).Count == 2);
-        plays(manager, 2);
+        Assert.All(plays(manager, 2), play => Assert.Equal(1f, play.pitch));
         Program.Drag(manager.panel, -55f, 110f);
         stepUntil(() => manager.label.text == "VICTORY!");
     }
