@@ -382,14 +382,13 @@ public class AudioManager : MonoBehaviour
 
 
     /// <summary>
-    /// Despite the parameter name this takes a slot index and returns the first other slot whose
-    /// rectangle overlaps it, or -1.
+    /// Returns the first other slot whose rectangle overlaps the given slot's, or -1.
     /// </summary>
-    int FindTargetSlot(int subClipIndex)
+    int FindTargetSlot(int slotIndex)
     {
         for (int i = 0; i < numberOfClips; i++)
         {
-            if (i != subClipIndex && AreRectsOverlapping(subClipSlots[subClipIndex], subClipSlots[i]))
+            if (i != slotIndex && AreRectsOverlapping(subClipSlots[slotIndex], subClipSlots[i]))
             {
                 return i;
             }
