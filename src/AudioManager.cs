@@ -306,14 +306,14 @@ public class AudioManager : MonoBehaviour
             var trigger = obj.GetComponent<EventTrigger>();
 
 
-            var beginDragEntry = new EventTrigger.Entry
+            var dragEntry = new EventTrigger.Entry
             {
                 eventID = EventTriggerType.Drag
             };
             // The closure captures the piece index, not the slot index, because the block's slot
             // changes as it is swapped.
-            beginDragEntry.callback.AddListener((data) => OnDrag(subClipIndex, (PointerEventData)data));
-            trigger.triggers.Add(beginDragEntry);
+            dragEntry.callback.AddListener((data) => OnDrag(subClipIndex, (PointerEventData)data));
+            trigger.triggers.Add(dragEntry);
 
             var endDragEntry = new EventTrigger.Entry
             {
