@@ -324,7 +324,7 @@ public class AudioManager : MonoBehaviour
 
             RectTransform rectTransform = obj.GetComponent<Image>().rectTransform;
             obj.GetComponent<Image>().color = Random.ColorHSV();
-            rectTransform.anchoredPosition = new Vector2(blockXPos, 0f); ;
+            rectTransform.anchoredPosition = new Vector2(blockXPos, 0f);
         }
     }
 
