@@ -293,13 +293,11 @@ public class AudioManager : MonoBehaviour
 
     void placeBlocks()
     { 
-        float blockXOrigin = -subClipWidth * (numberOfClips - 1) / 2f;
-
         for (int i = 0; i < numberOfClips; i++)
         {
 
             GameObject obj = subClipSlots[i].gameObject;
-            float blockXPos = blockXOrigin + subClipWidth * i;
+            float blockXPos = getXPos(i);
             int subClipIndex = obj.GetComponent<BlockData>().clipSequenceIndex;
 
             // Get the block's EventTrigger
